@@ -28,6 +28,7 @@ namespace ZENMEREX.XSight.Converters.Tests
 			string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".pptx");
 			writer.Write(file);
 			PresentationDocument presentation = PresentationDocument.Open(new MemoryStream(File.ReadAllBytes(file)), false);
+			File.Delete(file);
 			Assert.Equal("Report", presentation.PackageProperties.Title);
 			Assert.Equal(Environment.UserName, presentation.PackageProperties.Creator);
 			PresentationPart part = presentation.PresentationPart;
@@ -151,6 +152,18 @@ namespace ZENMEREX.XSight.Converters.Tests
 			List<string> order = slide.Slide.CommonSlideData.ShapeTree.ChildElements.Select(e => e.LocalName).Skip(2).ToList();
 			Assert.True(order.IndexOf("pic") < order.LastIndexOf("sp"));
 			Assert.Equal(new[] { "See ", "after" }, Body(slide).Select(p => p.InnerText));
+		}
+
+		[Fact]
+		public void PictureOnALaterPageMovesToTheNextSlide()
+		{
+			List<SlidePart> slides = Convert(Build(
+				Paragraph("Heading1", Run("Before")),
+				Paragraph("Normal", new W.Run(new W.Break { Type = W.BreakValues.Page }), Run(PICTURE))));
+
+			Assert.Equal(2, slides.Count);
+			Assert.Empty(slides[0].Slide.Descendants<P.Picture>());
+			Assert.Single(slides[1].Slide.Descendants<P.Picture>());
 		}
 
 		[Fact]
