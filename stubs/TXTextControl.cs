@@ -42,6 +42,14 @@ namespace TXTextControl
 		public ListType List;
 		public int Page;
 
+		/// <summary>
+		/// The characters as text, each paragraph break as "\r\n".
+		/// </summary>
+		public static string PlainText(IEnumerable<Character> aCharacters)
+		{
+			return string.Concat(aCharacters.Select(c => c.Value == '\n' ? "\r\n" : c.Value.ToString()));
+		}
+
 		public Character With(char aValue, int aPage)
 		{
 			Character copy = (Character)MemberwiseClone();
@@ -122,7 +130,7 @@ namespace TXTextControl
 				}
 				myXml = myMainPart.Document.OuterXml;
 			}
-			myText = string.Concat(myCharacters.Select(c => c.Value == '\n' ? "\r\n" : c.Value.ToString()));
+			myText = Character.PlainText(myCharacters);
 		}
 
 		public void Save(out string text, StringStreamType type)
@@ -324,7 +332,7 @@ namespace TXTextControl
 			ListFormat = new ListFormat { Type = myFirst.List };
 		}
 
-		public string Text => string.Concat(mySelected.Select(c => c.Value == '\n' ? "\r\n" : c.Value.ToString()));
+		public string Text => Character.PlainText(mySelected);
 		public int Length => mySelected.Count;
 		public string FontName => myFirst.FontName;
 		public int FontSize => myFirst.FontSize;
