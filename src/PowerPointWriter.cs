@@ -242,11 +242,11 @@ namespace ZENMEREX.XSight.Converters
 						bool				isFirst				= true ;
 						bool				portionAdded		= true ;
 						// The scan stops at a paragraph break, at an image or at a table. The
-						// second bound keeps Substring(…, 2) in range, so the last two characters
-						// of the text are never part of a portion.
+						// break is only looked for where two characters remain, so the last
+						// paragraph, which has no break, is read to the end of the text.
 						for (; (i + portionLength < length) &&
-							(i + portionLength + 2 < this.myTextControl.Text.Length) &&
-							!this.myTextControl.Text.Substring(i + portionLength, 2).Equals(PARAGRAPH_BREAK);
+							((i + portionLength + 2 > this.myTextControl.Text.Length) ||
+							!this.myTextControl.Text.Substring(i + portionLength, 2).Equals(PARAGRAPH_BREAK));
 							portionLength++)
 						{
 							this.myTextControl.Select(ShortPositionFromPosition(i + portionLength), 1);
@@ -522,7 +522,9 @@ namespace ZENMEREX.XSight.Converters
 					// picture.
 					pf.ZOrder(ZOrderCmd.SendBackward) ;
 				}
+				Directory.Delete(folder, true) ;
 			}
+			File.Delete(imageFileName) ;
 
 			anImage.ExportFileName	= originalExportName;
 			anImage.SaveMode		= originalSaveMode ;
@@ -773,7 +775,7 @@ namespace ZENMEREX.XSight.Converters
 
 				if( shape.Height + shape.Y > myPresentation.SlideSize.Height  )
 				{	// HACK
-					shape.Height		= Math.Min(100, myPresentation.SlideSize.Height - shape.Y) ;
+					shape.Height		= Math.Max(100, myPresentation.SlideSize.Height - shape.Y) ;
 				}
 			}
 

@@ -1,7 +1,7 @@
 // Stand-in for TX Text Control, the commercial word-processing control, which can't be had here.
 // It holds only the members that PowerPointWriter calls, and reads Word .docx documents through
-// DocumentFormat.OpenXml. Positions count a paragraph break as one character ("\r\n" in Text)
-// and a picture as one character.
+// DocumentFormat.OpenXml. Positions count a paragraph break as one character ("\r\n" in Text,
+// which leaves out the last paragraph's break) and a picture as one character.
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -130,7 +130,8 @@ namespace TXTextControl
 				}
 				myXml = myMainPart.Document.OuterXml;
 			}
-			myText = Character.PlainText(myCharacters);
+			// The last paragraph's break is not part of the text.
+			myText = Character.PlainText(myCharacters.Take(myCharacters.Count - 1));
 		}
 
 		public void Save(out string text, StringStreamType type)
