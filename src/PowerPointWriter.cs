@@ -318,10 +318,10 @@ namespace ZENMEREX.XSight.Converters
 		/// <param name="aPortionCollection">the formatted portions of the title text</param>
 		private void ProcessTitle(Selection aSelection, PortionCollection aPortionCollection)
 		{
-			// Each title moves to the next slide index, and GetSlideNumber adds the slide if it
+			// Each title moves to the next slide index, and GetSlide adds the slide if it
 			// does not yet exist.
 			myCurrentSlideNumber++;
-			Slide	aSlide	= GetSlideNumber(myCurrentSlideNumber);
+			Slide	aSlide	= GetSlide(myCurrentSlideNumber);
 			for (int placeholderCount = 0; placeholderCount < aSlide.Placeholders.Count; placeholderCount++)
 			{
 				Placeholder placeHolder = aSlide.Placeholders[placeholderCount];
@@ -361,7 +361,7 @@ namespace ZENMEREX.XSight.Converters
 				myCurrentSlideNumber = 0;
 			}
 
-			Slide	aSlide	= GetSlideNumber(myCurrentSlideNumber);
+			Slide	aSlide	= GetSlide(myCurrentSlideNumber);
 			if (aSlide != null)
 			{
 				for (int i = 0; i < aSlide.Placeholders.Count; i++)
@@ -406,7 +406,7 @@ namespace ZENMEREX.XSight.Converters
 				myCurrentSlideNumber = 0;
 			}
 
-			Slide	aSlide	= GetSlideNumber(myCurrentSlideNumber);
+			Slide	aSlide	= GetSlide(myCurrentSlideNumber);
 			if (aSlide != null)
 			{
 				for (int i = 0; i < aSlide.Placeholders.Count; i++)
@@ -507,7 +507,7 @@ namespace ZENMEREX.XSight.Converters
 				string	bmpFile			= folder + "\\" + fileName ;
 
 				int			pictureIndex		= myPresentation.Pictures.Add(new Picture(myPresentation, bmpFile)) ;
-				Slide		slide				= GetSlideNumber((int)myCurrentSlideNumber);
+				Slide		slide				= GetSlide((int)myCurrentSlideNumber);
 				if (slide != null)
 				{
 					int	left		= 0 ;
@@ -544,7 +544,7 @@ namespace ZENMEREX.XSight.Converters
 			TableCellCollection	textTableCells		= anInputTable.Cells ;		// Want fixed position
 
 			// Add the table to the current slide/shape
-			Slide	slide		= GetSlideNumber(myCurrentSlideNumber) ;
+			Slide	slide		= GetSlide(myCurrentSlideNumber) ;
 			if (slide != null)
 			{
 				int	top				= 0 ;
@@ -803,7 +803,7 @@ namespace ZENMEREX.XSight.Converters
 		/// </summary>
 		/// <param name="aSlideNumber"></param>
 		/// <returns></returns>
-		private Slide GetSlideNumber(int aSlideNumber)
+		private Slide GetSlide(int aSlideNumber)
 		{
 			Slide	slide	= null ;
 			// Only one slide is added per call, so callers must request indices at most one past
