@@ -507,7 +507,7 @@ namespace ZENMEREX.XSight.Converters
 				string	bmpFile			= folder + "\\" + fileName ;
 
 				int			pictureIndex		= myPresentation.Pictures.Add(new Picture(myPresentation, bmpFile)) ;
-				Slide		slide				= GetSlide((int)myCurrentSlideNumber);
+				Slide		slide				= GetSlide(myCurrentSlideNumber);
 				if (slide != null)
 				{
 					int	left		= 0 ;
@@ -718,8 +718,8 @@ namespace ZENMEREX.XSight.Converters
 			int				titlePlaceholderMargin	= titlePlaceholder.X ;
 			// The shape is right-aligned with a 1 cm right margin, but never closer than 1 cm to
 			// the left edge.
-			aX									= Math.Max(System.Convert.ToInt32(TWIPS_PER_CM), (myPresentation.SlideSize.Width - maximumWidthOfShape) - (TWIPS_PER_CM)) ;
-			int				rightMostPoint		= myPresentation.SlideSize.Width - aX - System.Convert.ToInt32(TWIPS_PER_CM) ;
+			aX									= Math.Max(TWIPS_PER_CM, (myPresentation.SlideSize.Width - maximumWidthOfShape) - (TWIPS_PER_CM)) ;
+			int				rightMostPoint		= myPresentation.SlideSize.Width - aX - TWIPS_PER_CM ;
 
 			// The width is capped so the shape ends 1 cm inside the right edge.
 			maximumWidthOfShape					= Math.Min(maximumWidthOfShape, rightMostPoint) ;
@@ -738,7 +738,7 @@ namespace ZENMEREX.XSight.Converters
 
 						// If the shape starts in the left half, the body placeholder moves below
 						// it; otherwise it narrows to the space left of the shape.
-						if (aX < System.Convert.ToInt32(myPresentation.SlideSize.Width / 2))
+						if (aX < myPresentation.SlideSize.Width / 2)
 						{
 							placeHolder.Y			= aY + newHeight ;
 							// The height is at least 100 units, so a very tall shape can push the
@@ -817,7 +817,7 @@ namespace ZENMEREX.XSight.Converters
 				{
 					// A new slide's placeholders are cleared at once, keyed by the slide index
 					// requested.
-					RemoveDummyPlaceholderText(aSlideNumber, slide.Placeholders[i] as Placeholder,
+					RemoveDummyPlaceholderText(aSlideNumber, slide.Placeholders[i],
 						slide.Placeholders[i] as TextHolder);
 				}
 			}
@@ -975,7 +975,7 @@ namespace ZENMEREX.XSight.Converters
 				{
 					// Initialise the title and body texts to blank so that we can write to them
 					this.RemoveDummyPlaceholderText(aSlideCounter,
-						slide.Placeholders[aPlaceHolderCounter] as Placeholder,
+						slide.Placeholders[aPlaceHolderCounter],
 						slide.Placeholders[aPlaceHolderCounter] as TextHolder);
 				}
 			}
@@ -1055,14 +1055,14 @@ namespace ZENMEREX.XSight.Converters
 				{
 					int				maximumWidth		= myPresentation.SlideSize.Width ;
 					// Otherwise the tables start 1 cm past the slide's middle.
-					int				halfSlideWidth		= System.Convert.ToInt32(maximumWidth / 2 + TWIPS_PER_CM) ;
+					int				halfSlideWidth		= maximumWidth / 2 + TWIPS_PER_CM ;
 					if( mainTextPlaceHolderHasNoDummyText == true )
 					{
 						halfSlideWidth	= holder.X ;
 					}
 
 					// Maximise the width of the main placeholder
-					holder.Width					= halfSlideWidth - System.Convert.ToInt32(TWIPS_PER_CM) ;
+					holder.Width					= halfSlideWidth - TWIPS_PER_CM ;
 
 					// Maximise the width of all shapes
 					foreach( Shape shape in aSlide.Shapes)
@@ -1075,7 +1075,7 @@ namespace ZENMEREX.XSight.Converters
 							{
 								// Tables stretch to 1 cm from the right edge. Pictures are skipped
 								// to keep their aspect ratio.
-								shape.Width				= maximumWidth - halfSlideWidth - System.Convert.ToInt32(TWIPS_PER_CM) ;
+								shape.Width				= maximumWidth - halfSlideWidth - TWIPS_PER_CM ;
 							}
 						}
 					}
