@@ -169,11 +169,6 @@ namespace ZENMEREX.XSight.Converters
 				Stream presentationStream = thisAssembly.GetManifestResourceStream(EMBEDDED_PPT_TEMPLATE_FILE);
 				if (presentationStream != null)
 				{
-					byte[] byteArray = new Byte[presentationStream.Length];
-					presentationStream.Read(byteArray, 0, (int)presentationStream.Length);
-					// The stream is rewound after the read so Presentation reads the template from
-					// the beginning.
-					presentationStream.Position = 0;
 					myPresentation = new Presentation(presentationStream);
 					presentationStream.Close();
 				}
@@ -891,8 +886,7 @@ namespace ZENMEREX.XSight.Converters
 
 		private string TrimText(string anInputString)
 		{
-			string trimmedString	= anInputString.Trim() ;  
-			return trimmedString;
+			return anInputString.Trim() ;
 		}
 		#endregion
 
@@ -1325,13 +1319,12 @@ namespace ZENMEREX.XSight.Converters
 			// Maps a short position (no paragraph breaks counted) to a position in the plain text,
 			// where each "\r\n" takes two characters. With "ab\r\ncd", short position 3 ('d' after
 			// skipping the break) gives 5: 'a'→1, 'b'→2, '\r'→4, 'c'→5.
-			string	txt	= myPlainText ;
 			int		pos	= 0 ;
 			for( int i = 0 ; i < aShortPos ; i++ )
 			{
 				// The break is counted once in short positions but twice in the plain text, so the
 				// step over a carriage return is two characters.
-				if( txt[pos] == '\r' )
+				if( myPlainText[pos] == '\r' )
 				{
 					pos	+= 2 ;
 				}
@@ -1355,12 +1348,11 @@ namespace ZENMEREX.XSight.Converters
 			// Inverse of PositionFromShortPosition: every character before aPos counts except
 			// carriage returns. With "ab\r\ncd", position 5 gives 4, because '\n' is still
 			// counted; only '\r' is skipped.
-			string	txt	= myPlainText ;
 			int		pos	= 0 ;
 			// aPos must not exceed the plain text length, or the indexer throws.
 			for( int i = 0 ; i < aPos ; i++ )
 			{
-				if( txt[i] != '\r' )
+				if( myPlainText[i] != '\r' )
 				{
 					pos++ ;
 				}
