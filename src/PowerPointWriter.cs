@@ -511,7 +511,7 @@ namespace ZENMEREX.XSight.Converters
 					AdjustSlideForNewShape(slide, null, ref left, ref top, ref maximumWidthSoFar, anImage.Size.Width, anImage.Size.Height) ;
 
 					PictureFrame	pf = slide.Shapes.AddPictureFrame(pictureIndex, left, top, maximumWidthSoFar,
-						Math.Min(anImage.Size.Height, myPresentation.SlideSize.Height - top - System.Convert.ToInt32(TWIPS_PER_CM * 2))) ;
+						Math.Min(anImage.Size.Height, myPresentation.SlideSize.Height - top - System.Convert.ToInt32(TWIPS_PER_CM * BOTTOM_MARGIN_CM))) ;
 					pf.PictureId = pictureIndex ;		// We only have one picture at this time
 					// The frame is sent backward so text placeholders stay in front of the
 					// picture.
@@ -695,7 +695,7 @@ namespace ZENMEREX.XSight.Converters
 		{
 			// The new shape goes below the lowest non-text shape already on the slide, and never
 			// higher than 2 cm from the top.
-			aY							= System.Convert.ToInt32(TWIPS_PER_CM * 2) ;	// Base line of the new object
+			aY							= System.Convert.ToInt32(TWIPS_PER_CM * TOP_MARGIN_CM) ;	// Base line of the new object
 			maximumWidthOfShape			= aWidth ;			// Now set this width of the shape to the maximum we have seen so far
 			
 			// Determine the actual area occupied by objects so far placed on the slide
@@ -741,8 +741,8 @@ namespace ZENMEREX.XSight.Converters
 							placeHolder.Height		= Math.Max(100, myPresentation.SlideSize.Height - aY - newHeight - bottomMargin) ;
 							if( placeHolder.Y + placeHolder.Height > myPresentation.SlideSize.Height - bottomMargin )
 							{
-								// 10 * 20 is 10 pt in twips, an extra gap above the bottom margin.
-								placeHolder.Y			= myPresentation.SlideSize.Height - placeHolder.Height - bottomMargin - 10 * 20 ;
+								// 10 pt in twips, an extra gap above the bottom margin.
+								placeHolder.Y			= myPresentation.SlideSize.Height - placeHolder.Height - bottomMargin - 10 * TWIPS_PER_POINT ;
 							}
 						}
 						else
@@ -841,7 +841,7 @@ namespace ZENMEREX.XSight.Converters
 				aPortion.FontBold		= this.IsSelectionBold;
 				aPortion.FontColor		= this.SelectionForeColor;
 				// TX sizes are in twips; dividing by 20 gives points, so 240 twips becomes 12 pt.
-				aPortion.FontHeight		= (short)(this.SelectionFontSize / 20);
+				aPortion.FontHeight		= (short)(this.SelectionFontSize / TWIPS_PER_POINT);
 				aPortion.FontEmbossed	= false;
 				aPortion.FontItalic		= this.IsSelectionItalic;
 				aPortion.FontShadow		= false;
@@ -854,7 +854,7 @@ namespace ZENMEREX.XSight.Converters
 				// portion. Emboss and shadow are always false, so they never trigger a split.
 				if ((aPortion.FontIndex != (short)GetFontId(this.SelectionFontName)) ||
 					(aPortion.FontBold != this.IsSelectionBold) ||
-					(aPortion.FontHeight != this.SelectionFontSize / 20) ||
+					(aPortion.FontHeight != this.SelectionFontSize / TWIPS_PER_POINT) ||
 					(aPortion.FontColor.ToArgb() != this.SelectionForeColor.ToArgb()) ||
 					(aPortion.FontItalic != this.IsSelectionItalic) ||
 					(aPortion.FontUnderline != (this.SelectionUnderline != FontUnderlineStyle.None)))
@@ -869,7 +869,7 @@ namespace ZENMEREX.XSight.Converters
 					aPortion.FontIndex		= (short)GetFontId(this.SelectionFontName);
 					aPortion.FontBold		= this.IsSelectionBold;
 					aPortion.FontColor		= this.SelectionForeColor;
-					aPortion.FontHeight		= (short)(this.SelectionFontSize / 20);
+					aPortion.FontHeight		= (short)(this.SelectionFontSize / TWIPS_PER_POINT);
 					aPortion.FontEmbossed	= false;
 					aPortion.FontItalic		= this.IsSelectionItalic;
 					aPortion.FontShadow		= false;
