@@ -103,10 +103,10 @@ namespace ZENMEREX.XSight.Converters
 		/// <return>Returns a new Collection with a shallow copy of collection</return>
 		public object Clone()
 		{
-			//Step 1. Creates a new object
+			//Creates a new object
 			PortionCollection newColl = new PortionCollection();
 
-			//Step 2. Copies all the elements
+			//Copies all the elements
 			foreach (Portion o in this)
 			{
 				// Adds the same Portion references, so changes to a portion show through both
@@ -114,7 +114,7 @@ namespace ZENMEREX.XSight.Converters
 				newColl.Add(o);
 			}
 
-			//Step 3. return the new cloned object
+			//return the new cloned object
 			return newColl;
 		}
     }
